@@ -58,11 +58,12 @@ namespace SmartSchool.Tests
         {
             AddLocalShell();
             // A runtime file named SmartSchool names each copy's process SmartSchool, as Windows does.
-            File.Copy(Shell("readlink -f \"$(which $0)\"", "mono").Trim(), Path.Combine(app, "SmartSchool"));
-            Process first = Start(Path.Combine(app, "SmartSchool"), "SmartSchool.exe", app);
+            string runtime = Path.Combine(app, "SmartSchool");
+            File.Copy(Shell("readlink -f \"$(which $0)\"", "mono").Trim(), runtime);
+            Process first = Start(runtime, "SmartSchool.exe", app);
             FirstLine(first);
 
-            Process second = Start(Path.Combine(app, "SmartSchool"), "SmartSchool.exe", app);
+            Process second = Start(runtime, "SmartSchool.exe", app);
             AssertExits(second);
             Assert.Equal("", second.StandardOutput.ReadToEnd());
             first.StandardInput.Close();

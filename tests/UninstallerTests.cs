@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -31,7 +32,7 @@ namespace SmartSchool.Tests
                 File.WriteAllText(Path.Combine(desktop, shortcut), "");
                 File.WriteAllText(Path.Combine(working, shortcut), "");
             }
-            var uninstaller = Start("mono", Path.Combine(install, "Uninstaller.exe"), working, ("HOME", Folder("home")), ("TMPDIR", tmp));
+            Process uninstaller = Start("mono", Path.Combine(install, "Uninstaller.exe"), working, ("HOME", Folder("home")), ("TMPDIR", tmp));
             Press(button);
             if (button == "Yes")
             {
@@ -41,7 +42,7 @@ namespace SmartSchool.Tests
             AssertExits(uninstaller);
         }
 
-        private void AssertShortcuts(bool exist)
+        private void AssertInstalled(bool exist)
         {
             foreach (string shortcut in Shortcuts)
             {
@@ -55,7 +56,7 @@ namespace SmartSchool.Tests
         public void ConfirmedRemovesShortcutsAndKeyAndWritesRemovalScript()
         {
             Answer("Yes");
-            AssertShortcuts(false);
+            AssertInstalled(false);
             string script = File.ReadAllText(Path.Combine(tmp, "remove_smartschool.bat"));
             Assert.Contains("rmdir /s /q \"" + install, script);
             Assert.Contains("del \"%~f0\"", script);
@@ -65,7 +66,7 @@ namespace SmartSchool.Tests
         public void DeclinedRemovesNothing()
         {
             Answer("No");
-            AssertShortcuts(true);
+            AssertInstalled(true);
             Assert.False(File.Exists(Path.Combine(tmp, "remove_smartschool.bat")));
         }
     }
