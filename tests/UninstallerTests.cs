@@ -23,7 +23,7 @@ namespace SmartSchool.Tests
             registryKey = Folder("home", ".mono", "registry", "CurrentUser", "software", "microsoft", "windows", "currentversion", "uninstall", "smartschool");
         }
 
-        private void Answer(string button)
+        private Process Answer(string button)
         {
             File.Copy(Path.Combine(Repo, "002_SmartSchool", "bin", "Debug", "net48", "Uninstaller.exe"), Path.Combine(install, "Uninstaller.exe"));
             File.WriteAllText(Path.Combine(registryKey, "values.xml"), "<values/>");
@@ -40,6 +40,7 @@ namespace SmartSchool.Tests
                 Press("OK");
             }
             AssertExits(uninstaller);
+            return uninstaller;
         }
 
         private void AssertInstalled(bool exist)
@@ -55,9 +56,12 @@ namespace SmartSchool.Tests
         [Fact]
         public void ConfirmedRemovesShortcutsAndKeyAndWritesRemovalScript()
         {
-            Answer("Yes");
+            Process uninstaller = Answer("Yes");
             AssertInstalled(false);
             string script = File.ReadAllText(Path.Combine(tmp, "remove_smartschool.bat"));
+            // The script is written in UTF-8 and waits for the uninstaller itself to exit.
+            Assert.Contains("chcp 65001", script);
+            Assert.Contains("PID eq " + uninstaller.Id, script);
             Assert.Contains("rmdir /s /q \"" + install, script);
             Assert.Contains("del \"%~f0\"", script);
         }

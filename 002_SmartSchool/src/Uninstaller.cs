@@ -57,10 +57,15 @@ namespace SmartSchool
                 // 3. Create a self-deleting script to remove directory
                 string currentDir = AppDomain.CurrentDomain.BaseDirectory;
                 string batPath = Path.Combine(Path.GetTempPath(), "remove_smartschool.bat");
+                int processId = Process.GetCurrentProcess().Id;
                 
-                // The batch script waits 1 second (so the process exits), deletes the folder, and then deletes itself!
+                // The batch script reads on in UTF-8, the encoding it is written in, waits until this process
+                // exits, deletes the folder, and then deletes itself!
                 string batchScript = @"@echo off
+chcp 65001 > nul
+:wait
 timeout /t 1 /nobreak > nul
+tasklist /fi ""PID eq " + processId + @""" | find """ + processId + @""" > nul && goto wait
 rmdir /s /q """ + currentDir.TrimEnd('\\').Replace("%", "%%") + @"""
 del ""%~f0""
 ";
@@ -75,8 +80,8 @@ del ""%~f0""
                     UseShellExecute = false,
                     WindowStyle = ProcessWindowStyle.Hidden
                 };
-                // The script is not waited on. The one-second timeout in it gives this process
-                // time to exit, since files still in use cannot be removed from the folder.
+                // The script is not waited on. It checks each second until this process has exited,
+                // since files still in use cannot be removed from the folder.
                 Process.Start(startInfo);
 
                 MessageBox.Show(
