@@ -13,7 +13,7 @@ namespace SmartSchool.Tests
         public LauncherTests()
         {
             app = Folder("app");
-            foreach (string file in Directory.GetFiles(Path.Combine(Repo, "001_SmartSchool", "bin", "Debug", "net48")))
+            foreach (string file in Directory.GetFiles(Path.Combine(Repo, "SmartSchool", "bin", "Debug", "net48")))
             {
                 File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
             }

@@ -25,7 +25,7 @@ namespace SmartSchool.Tests
 
         private Process Answer(string button)
         {
-            File.Copy(Path.Combine(Repo, "002_SmartSchool", "bin", "Debug", "net48", "Uninstaller.exe"), Path.Combine(install, "Uninstaller.exe"));
+            File.Copy(Path.Combine(Repo, "Uninstaller", "bin", "Debug", "net48", "Uninstaller.exe"), Path.Combine(install, "Uninstaller.exe"));
             File.WriteAllText(Path.Combine(registryKey, "values.xml"), "<values/>");
             foreach (string shortcut in Shortcuts)
             {
